@@ -1,0 +1,8 @@
+namespace Indigo
+{
+    public enum FaceType
+    {
+        TRI = 0,
+        QUAD = 1
+    }
+}
