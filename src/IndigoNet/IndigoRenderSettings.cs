@@ -118,6 +118,14 @@ namespace Indigo
             }
         }
 
+        public double ImageSavePeriod
+        {
+            set
+            {
+                IndigoRenderSettings_ImageSavePeriod(this.Ptr, value);
+            }
+        }
+
 
         private bool m_valid;
 
@@ -135,6 +143,10 @@ namespace Indigo
         public RenderSettings()
         {
             Ptr = IndigoRenderSettings_Create();
+            if (Ptr != IntPtr.Zero)
+            {
+                m_valid = true;
+            }
         }
 
 

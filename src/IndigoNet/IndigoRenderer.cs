@@ -37,6 +37,40 @@ namespace Indigo
         public Renderer(Context ctx)
         {
             this.Ptr = IndigoRenderer_Create(ctx.Ptr);
+            if (this.Ptr != IntPtr.Zero)
+            {
+                m_valid = true;
+            }
+        }
+
+        public void InitializeWithScene(Context ctx, Scene scene)
+        {
+            IndigoRenderer_InitializeWithScene(this.Ptr, ctx.Ptr, scene.Ptr);
+        }
+
+        public void Start()
+        {
+            IndigoRenderer_Start(this.Ptr);
+        }
+
+        public void Pause()
+        {
+            IndigoRenderer_Pause(this.Ptr);
+        }
+
+        public void Resume()
+        {
+            IndigoRenderer_Resume(this.Ptr);
+        }
+
+        public void UpdateScene()
+        {
+            IndigoRenderer_UpdateScene(this.Ptr);
+        }
+
+        public void Stop()
+        {
+            IndigoRenderer_Stop(this.Ptr);
         }
 
         private bool m_valid;

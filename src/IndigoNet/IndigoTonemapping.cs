@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace Indigo
 {
-    public class Tonemapping
+    public class Tonemapping : IDisposable
     {
         public TonemappingType Type
         {
@@ -173,6 +173,10 @@ namespace Indigo
         public Tonemapping()
         {
             Ptr = IndigoTonemapping_Create();
+            if (Ptr != IntPtr.Zero)
+            {
+                m_valid = true;
+            }
         }
 
         public bool IsValid

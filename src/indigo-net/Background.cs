@@ -26,6 +26,7 @@ namespace Indigo
         {
             var background = new Background();
             background.Ptr = IndigoBackground_CreateSunSky(x, y, z, model);
+            background.m_valid = background.Ptr != IntPtr.Zero;
             return background;
         }
 
@@ -33,6 +34,7 @@ namespace Indigo
         {
             var background = new Background();
             background.Ptr = IndigoBackground_CreateUniform(r, g, b, gain);
+            background.m_valid = background.Ptr != IntPtr.Zero;
             return background;
         }
 

@@ -8,6 +8,10 @@ namespace Indigo
         public Camera()
         {
             Ptr = IndigoCamera_Create();
+            if (Ptr != IntPtr.Zero)
+            {
+                m_valid = true;
+            }
             SensorWidth = 0.036;
             FocalLength = 0.035;
         }
@@ -82,6 +86,10 @@ namespace Indigo
         public double FocusDistance { set { IndigoCamera_SetFocusDistance(Ptr, value);  } }
 
         public bool Autofocus { set { IndigoCamera_SetAutofocus(Ptr, value);  } }
+
+        public double LensShiftRight { set { IndigoCamera_SetLensShiftRightDistance(Ptr, value); } }
+
+        public double LensShiftUp { set { IndigoCamera_SetLensShiftUpDistance(Ptr, value); } }
 
         public double FocalLength { set { IndigoCamera_SetLensSensorDistance(Ptr, value); m_focal_length = value; } }
 

@@ -29,6 +29,10 @@ namespace Indigo
         {
             m_name = name;
             Ptr = IndigoMaterial_CreateNode(m_name);
+            if (Ptr != IntPtr.Zero)
+            {
+                m_valid = true;
+            }
         }
 
         public string Name { get { return m_name; } }

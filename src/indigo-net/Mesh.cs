@@ -53,6 +53,10 @@ namespace Indigo
         {
             m_name = name;
             Ptr = IndigoMesh_Create(name);
+            if (Ptr != IntPtr.Zero)
+            {
+                m_valid = true;
+            }
         }
 
         public void Build()

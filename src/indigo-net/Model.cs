@@ -26,6 +26,10 @@ namespace Indigo
         public Model(string name, Mesh mesh)
         {
             Ptr = IndigoModel_Create(name, mesh.Ptr);
+            if (Ptr != IntPtr.Zero)
+            {
+                m_valid = true;
+            }
         }
 
         public void Transform(Transform xform, int keyframe=0)
