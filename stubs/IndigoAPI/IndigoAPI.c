@@ -102,12 +102,6 @@ static void write_file(Obj* o, const char* path)
 
 /* API */
 void indigo_create_dummy_lighting(void) { g_dummy_lighting = 1; }
-void indigo_create_default_material(Obj* root)
-{
-    Obj* mat = create("material", "Default");
-    set(mat, "colour", "<colour>0.8 0.8 0.8</colour>");
-    add_item(root, mat, 1);
-}
 void indigo_create_sunsky(Obj* root) { add_item(root, create("sunsky", NULL), 1); }
 void indigo_create_plane(Obj* root) { add_item(root, create("plane", NULL), 1); }
 void indigo_write_mesh_to_file(Obj* mesh, const char* path) { write_file(mesh, path); }
@@ -133,6 +127,12 @@ Obj* IndigoMaterial_CreateDiffuse(const char* name, double r, double g, double b
     return o;
 }
 void IndigoMaterial_AddToNode(Obj* node, Obj* material) { add_item(node, material, 1); }
+void indigo_create_default_material(Obj* root)
+{
+    Obj* mat = IndigoMaterial_CreateNode("Default");
+    IndigoMaterial_AddToNode(mat, IndigoMaterial_CreateDiffuse("Default", 0.8, 0.8, 0.8));
+    add_item(root, mat, 1);
+}
 
 /* Background */
 Obj* IndigoBackground_CreateSunSky(double x, double y, double z, const char* model)
