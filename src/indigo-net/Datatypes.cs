@@ -158,7 +158,7 @@ namespace Indigo
         public Triangle(int a, int b, int c, int mat_id=0)
         {
             data = new int[8];
-            data[0] = 0;
+            data[0] = (int)FaceType.TRI;
             data[1] = a;
             data[2] = b;
             data[3] = c;
@@ -189,7 +189,7 @@ namespace Indigo
         public Quad(int a, int b, int c, int d, int mat_id = 0)
         {
             data = new int[10];
-            data[0] = 1;
+            data[0] = (int)FaceType.QUAD;
             data[1] = a;
             data[2] = b;
             data[3] = c;
