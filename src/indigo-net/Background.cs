@@ -12,7 +12,7 @@ namespace Indigo
         private static extern IntPtr IndigoBackground_CreateUniform(double r, double g, double b, double gain);
 
         [DllImport("IndigoAPI.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void IndigoBackground_Delete(IntPtr model);
+        private static extern void IndigoBackground_Delete(IntPtr background);
 
         public IntPtr Ptr;
         private bool m_valid = false;

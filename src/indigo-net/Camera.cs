@@ -20,7 +20,7 @@ namespace Indigo
         private static extern IntPtr IndigoCamera_Create();
 
         [DllImport("IndigoAPI.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void IndigoCamera_Delete(IntPtr model);
+        private static extern void IndigoCamera_Delete(IntPtr camera);
 
         [DllImport("IndigoAPI.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern void IndigoCamera_SetLensRadius(IntPtr camera, double lens_radius);
